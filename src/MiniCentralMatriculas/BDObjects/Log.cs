@@ -1,0 +1,23 @@
+using ServiceStack.DataAnnotations;
+using ServiceStack.OrmLite;
+using System;
+
+namespace MiniCentralMatriculas.BDObjects
+{
+    /// <summary>
+    /// Audit log table; InitDB widens LogText to TEXT where it was created as varchar.
+    /// </summary>
+    [Schema("dbo")]
+    [Alias("MINICM_Log")]
+    class Log
+    {
+        [AutoIncrement]
+        public int Id { get; set; }
+        public DateTime Data { get; set; }
+        public string LogText { get; set; }
+        public Log()
+        {
+        }
+     
+    }
+}

@@ -1,0 +1,53 @@
+using MiniCentralMatriculas.BDObjects;
+using ServiceStack;
+using ServiceStack.OrmLite;
+using ServiceStack.Text;
+using System.Collections.Generic;
+
+namespace MiniCentralMatriculas.Services
+{
+    /// <summary>
+    /// Static data access for school offerings; each call opens and disposes its own connection, so
+    /// no call shares a transaction with another.
+    /// </summary>
+    class OfertaDaRedeStore
+    {
+        public static OfertaDaRede GetById(int id)
+        {
+            using (var db = DbFactory.Get.OpenDbConnection())
+            {
+                // Returns null when no offering has this id; callers that dereference the result
+                // will throw.
+                return db.FirstOrDefault<OfertaDaRede>(q => q.Id == id);
+            }
+        }
+
+        public static List<OfertaDaRede> GetAllByYear(int anoLetivo)
+        {
+            using (var db = DbFactory.Get.OpenDbConnection())
+            {
+                var retList = db.Select<OfertaDaRede>(q => q.AnoLetivo == anoLetivo);
+                return retList;
+            }
+        }
+
+        public static void Save(OfertaDaRede oferta)
+        {
+            // A JSON round trip saves a detached copy, so any id OrmLite assigns on insert is set
+            // on the copy and not on the caller's object.
+            OfertaDaRede ofertaClone = oferta.ToJson().FromJson<OfertaDaRede>();
+            using (var db = DbFactory.Get.OpenDbConnection())
+            {
+                db.Save(ofertaClone);
+            }
+        }
+
+        public static void Delete(OfertaDaRede oferta)
+        {
+            using (var db = DbFactory.Get.OpenDbConnection())
+            {
+                db.Delete(oferta);
+            }
+        }
+    }
+}
