@@ -2,12 +2,11 @@ using InovarMais.Core.Extensions.Data;
 using InovarMais.Core;
 using ServiceStack.Text;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using ServiceStack.OrmLite;
 using System;
 using InovarMais.Core.Shared;
 using System.Linq;
-using Gizmox.WebGUI.Common;
+using ServiceStack;
 
 class CursosManager
 {

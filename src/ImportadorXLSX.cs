@@ -10,6 +10,7 @@ using MiniCentralMatriculas.Services;
 using InovarMais.Core.Extensions.Collections;
 using ServiceStack.OrmLite;
 using ServiceStack.Text;
+using ServiceStack;
 
 class ImportadorXLSX
 {
@@ -45,7 +46,6 @@ class ImportadorXLSX
     {
         var dataTable = excelDT;
         dataTable = CleanUp(dataTable);
-        var map = MapIGEFEDGEEC.Get();
 
         var candidaturasXLSX =
             new Dictionary<string, CandidaturasCab>();

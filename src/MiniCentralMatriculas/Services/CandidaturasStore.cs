@@ -1,4 +1,3 @@
-using InovarAlunos.Enums;
 using MiniCentralMatriculas.BDObjects;
 using ServiceStack;
 using ServiceStack.OrmLite;
@@ -139,6 +138,7 @@ namespace MiniCentralMatriculas.Services
             {
                 // The header is saved before the line, so that the line refers to a stored header.
                 db.Save(candidatura.Cabecalho);
+                candidatura.IdCandidaturasCab = candidatura.Cabecalho.Id;
                 db.Save(candidatura);
             }
         }

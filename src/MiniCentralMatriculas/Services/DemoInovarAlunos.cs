@@ -217,7 +217,7 @@ namespace MiniCentralMatriculas.Services
 
         public List<Escola> GetAllEscolas()
         {
-            return new List<Escola>();
+            return GetEscolas();
         }
 
         public List<Escola> GetAllEscolasPrivadas()

@@ -44,18 +44,18 @@ namespace MiniCentralMatriculas.Services
 
             int codEscola = MiniCentral.cnnService.GetCodigoAgrupamento();
 
-            // The P2 code column and the P4 name column have two spaces in their headers. The
-            // filter compares as text, so codes must match the spreadsheet value exactly.
-            DataRow[] rows = fileDT.Select($"[P1 Código Escola] = '{codEscola}' OR [P2  Código Escola] = '{codEscola}' OR [P3 Código Escola] = '{codEscola}' OR [P4 Código Escola] = '{codEscola}' OR [P5 Código Escola] = '{codEscola}'");
+            // The P4 code and name columns have two spaces in their headers. The filter compares
+            // as text, so codes must match the spreadsheet value exactly.
+            DataRow[] rows = fileDT.Select($"[P1 Cod Escola] = '{codEscola}' OR [P2 Cod Escola] = '{codEscola}' OR [P3 Cod Escola] = '{codEscola}' OR [P4  Cod Escola] = '{codEscola}' OR [P5 Cod Escola] = '{codEscola}'");
             Dictionary<string, string> escolasInvalidas = new Dictionary<string, string>();
 
             foreach (DataRow row in rows)
             {
-                string codP1 = row.Try("P1 Código Escola");
-                string codP2 = row.Try("P2  Código Escola");
-                string codP3 = row.Try("P3 Código Escola");
-                string codP4 = row.Try("P4 Código Escola");
-                string codP5 = row.Try("P5 Código Escola");
+                string codP1 = row.Try("P1 Cod Escola");
+                string codP2 = row.Try("P2 Cod Escola");
+                string codP3 = row.Try("P3 Cod Escola");
+                string codP4 = row.Try("P4  Cod Escola");
+                string codP5 = row.Try("P5 Cod Escola");
                 string nomeP1 = row.Try("P1 Nome Escola");
                 string nomeP2 = row.Try("P2 Nome Escola");
                 string nomeP3 = row.Try("P3 Nome Escola");
@@ -88,11 +88,11 @@ namespace MiniCentralMatriculas.Services
 
                 // ContainsKey throws on a null key, so this relies on Try returning a non-null
                 // string for each name cell.
-                if (codEscolas.ContainsKey(nomeP1)) row["P1 Código Escola"] = codEscolas[nomeP1];
-                if (codEscolas.ContainsKey(nomeP2)) row["P2  Código Escola"] = codEscolas[nomeP2];
-                if (codEscolas.ContainsKey(nomeP3)) row["P3 Código Escola"] = codEscolas[nomeP3];
-                if (codEscolas.ContainsKey(nomeP4)) row["P4 Código Escola"] = codEscolas[nomeP4];
-                if (codEscolas.ContainsKey(nomeP5)) row["P5 Código Escola"] = codEscolas[nomeP5];
+                if (codEscolas.ContainsKey(nomeP1)) row["P1 Cod Escola"] = codEscolas[nomeP1];
+                if (codEscolas.ContainsKey(nomeP2)) row["P2 Cod Escola"] = codEscolas[nomeP2];
+                if (codEscolas.ContainsKey(nomeP3)) row["P3 Cod Escola"] = codEscolas[nomeP3];
+                if (codEscolas.ContainsKey(nomeP4)) row["P4  Cod Escola"] = codEscolas[nomeP4];
+                if (codEscolas.ContainsKey(nomeP5)) row["P5 Cod Escola"] = codEscolas[nomeP5];
             }
         }
 
