@@ -24,9 +24,9 @@ namespace MiniCentralMatriculas.Tests
             ponte = OfertaDaRedeStore.GetAllByYear(2023).Single(x => x.CodigoEscola == 645709);
             monte = OfertaDaRedeStore.GetAllByYear(2023).Single(x => x.CodigoEscola == 602190);
 
-            // Ana frequentou a escola; Bruno é o mais novo dos de 5 anos; Carla fica colocada no Monte.
-            Gravar(Cabecalho("Ana Silva", new DateTime(2019, 3, 1), 645709), 645709, 1, true);
-            Gravar(Cabecalho("Bruno Costa", new DateTime(2019, 3, 2)), 645709, 1, true);
+            // Bruno frequentou a escola; Ana é a mais nova dos de 5 anos; Carla fica colocada no Monte.
+            Gravar(Cabecalho("Bruno Costa", new DateTime(2019, 3, 1), 645709), 645709, 1, true);
+            Gravar(Cabecalho("Ana Silva", new DateTime(2019, 3, 2)), 645709, 1, true);
             var carla = Cabecalho("Carla Dias", new DateTime(2019, 2, 1));
             Gravar(carla, 602190, 1, true);
             Gravar(carla, 645709, 2, true);
@@ -58,7 +58,7 @@ namespace MiniCentralMatriculas.Tests
         {
             var dados = Colocacoes.DaReportDaOferta(ponte, new List<OfertaDaRede> { monte });
 
-            Assert.Equal(new[] { "Ana Silva", "Bruno Costa", "Carla Dias", "Eva Lopes", "Duarte Reis" }, dados.DadosCandidaturas.Select(x => x.NomeAluno));
+            Assert.Equal(new[] { "Bruno Costa", "Ana Silva", "Carla Dias", "Eva Lopes", "Duarte Reis" }, dados.DadosCandidaturas.Select(x => x.NomeAluno));
             Assert.Equal(new[] { "C", "C", "", "", "NA" }, dados.DadosCandidaturas.Select(x => x.Situacao));
             Assert.Equal(new[] { 1, 1, 2, 1, 1 }, dados.DadosCandidaturas.Select(x => x.Opcao));
             Assert.Equal(new[] { "Frequentou a escola (renovação de matricula).", "Mais novo em dias.", "Mais novo em dias.", "", "" },
