@@ -68,11 +68,12 @@ namespace Example
 
             Console.WriteLine();
             Console.WriteLine("Ofertas criadas (" + anoLetivo + "):");
-            foreach (var o in OfertaDaRedeStore.GetAllByYear(anoLetivo))
+            List<OfertaDaRede> ofertas = OfertaDaRedeStore.GetAllByYear(anoLetivo);
+            foreach (var o in ofertas)
                 Console.WriteLine("  " + o.Id + ": " + o.CodigoEscola + " " + o.NomeEscola + " - " + o.Ano + " - " + o.NomeCurso + ", vagas " + o.VagasTotais);
 
             // O jardim de infância 645709 recebe uma vaga e as linhas que o pedem são seriadas.
-            OfertaDaRede oferta = OfertaDaRedeStore.GetAllByYear(anoLetivo).First(x => x.CodigoEscola == 645709 && x.AnoCurricular == 1);
+            OfertaDaRede oferta = ofertas.First(x => x.CodigoEscola == 645709 && x.AnoCurricular == 1);
             oferta.VagasTotais = 1;
             OfertaDaRedeStore.Save(oferta);
             foreach (var linha in CandidaturasStore.GetCandidaturasPelaOferta(oferta.Id, false))
@@ -80,7 +81,7 @@ namespace Example
 
             Console.WriteLine();
             Console.WriteLine("Colocações da oferta " + oferta.Id + " (" + oferta.VagasTotais + " vaga):");
-            var outras = OfertaDaRedeStore.GetAllByYear(anoLetivo).FindAll(x => x.Id != oferta.Id);
+            var outras = ofertas.FindAll(x => x.Id != oferta.Id);
             var colocacoes = Colocacoes.DaReportDaOferta(oferta, outras);
             foreach (var c in colocacoes.DadosCandidaturas)
                 Console.WriteLine("  " + c.Opcao + "ª opção  " + c.NomeAluno.PadRight(16) + (c.Situacao == "" ? "-" : c.Situacao).PadRight(3) + c.Criterio);

@@ -16,21 +16,14 @@ namespace MiniCentralMatriculas.Tests
 
         public CandidaturasStoreTests()
         {
-            ana1 = Gravar(Cabecalho("Ana Silva", "P1"), 645709, 1);
-            ana2 = Gravar(ana1.Cabecalho, 602190, 2);
-            bruno1 = Gravar(Cabecalho("Bruno Costa", "P2"), 645709, 1);
+            ana1 = Gravar(Cabecalho("Ana Silva", "P1"), 645709, 1, false);
+            ana2 = Gravar(ana1.Cabecalho, 602190, 2, false);
+            bruno1 = Gravar(Cabecalho("Bruno Costa", "P2"), 645709, 1, false);
         }
 
         static CandidaturasCab Cabecalho(string nome, string idPortal)
         {
             return new CandidaturasCab { NomeAluno = nome, IdMatriculaDoPortal = idPortal, AnoLetivo = 2023, DataNascimento = new DateTime(2019, 3, 1) };
-        }
-
-        static Candidatura Gravar(CandidaturasCab cab, int escola, int ordem)
-        {
-            var linha = new Candidatura { Cabecalho = cab, CodigoEscola = escola, OrdemPreferencia = ordem, AnoCurricular = 1, CodigoCurso = 1 };
-            CandidaturasStore.SaveCandidaturaELinha(linha, false);
-            return linha;
         }
 
         static Candidatura Linha(Candidatura linha)
@@ -91,8 +84,7 @@ namespace MiniCentralMatriculas.Tests
         [Fact]
         public void SeriarGravaORatingQueSoMudaQuandoOsCriteriosMudam()
         {
-            var carla = new Candidatura { Cabecalho = Cabecalho("Carla Dias", "P3"), CodigoEscola = 645709, OrdemPreferencia = 1, AnoCurricular = 1, CodigoCurso = 1 };
-            CandidaturasStore.SaveCandidaturaELinha(carla, true);
+            var carla = Gravar(Cabecalho("Carla Dias", "P3"), 645709, 1, true);
             Assert.True(Linha(carla).Rating > 0);
             Assert.Equal(carla.Rating, Linha(carla).Rating);
 

@@ -47,12 +47,6 @@ namespace MiniCentralMatriculas.Tests
             return new CandidaturasCab { NomeAluno = nome, NomeEncEduc = "EE de " + nome, NumeroDeIdentificacao = "CC " + nome, DataNascimento = nascimento, AnoLetivo = 2023, CodigoEscolaAnoAnterior = escolaAnterior };
         }
 
-        static void Gravar(CandidaturasCab cab, int escola, int ordem, bool seriar)
-        {
-            var linha = new Candidatura { Cabecalho = cab, CodigoEscola = escola, OrdemPreferencia = ordem, AnoCurricular = 1, CodigoCurso = 1 };
-            CandidaturasStore.SaveCandidaturaELinha(linha, seriar);
-        }
-
         [Fact]
         public void ColocacoesDaOferta()
         {
