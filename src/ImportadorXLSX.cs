@@ -67,6 +67,9 @@ class ImportadorXLSX
         MapaPreEscolar["10º Ano"] = 14;
         MapaPreEscolar["11º Ano"] = 15;
         MapaPreEscolar["12º Ano"] = 16;
+        MapaPreEscolar["10"] = 14;
+        MapaPreEscolar["11"] = 15;
+        MapaPreEscolar["12"] = 16;
 
         var candidaturasSemDados = new List<string>();
 
@@ -460,7 +463,7 @@ class ImportadorXLSX
                     //chekar se a candidatura é igual
                     if (candidaturaJaComHash.Hash == HashDaLinhaOriginal
                         && candidaturaJaComHash.HashLinhas.Count == hashEscolas.Count
-                        && candidaturaJaComHash.HashLinhas.All(x => x.Value == hashEscolas[x.Key]))
+                        && candidaturaJaComHash.HashLinhas.All(x => x.Value == hashEscolas.Try(x.Key, "")))
                     {
                         //se sim, guardar para depois ser usada no Feedback de candidaturas não alteradas
                         todas.Add(CandidaturasStore.GetCandidatura(candidaturaJaComHash.IdCandidatura));
@@ -468,11 +471,11 @@ class ImportadorXLSX
                     }
 
                     // Preferences whose hash matches are dropped so only new or changed ones are
-                    // processed; a stored order absent from hashEscolas throws here as well.
+                    // processed; a stored order absent from hashEscolas counts as not matching.
                     foreach (var keyPair in candidaturaJaComHash.HashLinhas)
                     {
                         //se a linha esta igual, removê-la da lista de candidaturas para editar
-                        if (keyPair.Value == hashEscolas[keyPair.Key])
+                        if (keyPair.Value == hashEscolas.Try(keyPair.Key, ""))
                         {
                             escolasImportadas.RemoveAll(x => x.Ordem == keyPair.Key);
                         }
@@ -642,8 +645,8 @@ class ImportadorXLSX
                                 .Replace("LE III - ", "")
                         });
                     // Unknown year labels map to 0, and an empty label maps to 1 (pre-school).
-                    // Vocational years 1..3 were rewritten to 10..12 above so they map to 14..16
-                    // here.
+                    // Vocational years 1..3 were rewritten to 10..12 above, and "10".."12" map to
+                    // 14..16 here.
                     PreferenciaDaGepe.AnoCurricular = MapaPreEscolar.Try(Esc.AnoTipoGrau, 0);
                     // Lines outside the imported curricular year are skipped before being added,
                     // so a row whose preferences are all for other years ends with no lines and is

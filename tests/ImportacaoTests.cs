@@ -15,9 +15,9 @@ namespace MiniCentralMatriculas.Tests
         /// A importação como o ecrã a faz: a escola com o código do agrupamento recebe o código de
         /// uma escola do agrupamento.
         /// </summary>
-        static Dictionary<string, string> Importar(string ficheiro)
+        static Dictionary<string, string> Importar(string ficheiro, int anoCurricular = 1)
         {
-            var gerador = new GeradorDeCandidaturasService(AnoLetivo, 1, "teste");
+            var gerador = new GeradorDeCandidaturasService(AnoLetivo, anoCurricular, "teste");
             var escolasInvalidas = gerador.CheckCodEscolas(ficheiro);
             foreach (var nome in escolasInvalidas.Keys.ToList())
                 escolasInvalidas[nome] = "250041";
@@ -101,6 +101,36 @@ namespace MiniCentralMatriculas.Tests
             var log = UltimoLog();
             Assert.Contains("1 preferências com alterações", log);
             Assert.Contains("1 preferências com perca de avaliação", log);
+        }
+
+        [Fact]
+        public void ImportaUmCursoProfissionalDo10AnoAoLadoDeUmCientificoHumanistico()
+        {
+            Importar("candidaturas-profissional.xlsx", 14);
+
+            var linhas = CandidaturasStore.GetCandidaturas(AnoLetivo, new List<int> { 14 });
+            var gil = linhas.Single(x => x.Cabecalho.IdMatriculaDoPortal == "1007");
+            Assert.Equal((602, "Técnico/a de Turismo", true), (gil.CodigoCurso, gil.NomeCurso, gil.CursoProfissional));
+            var duarte = linhas.Single(x => x.Cabecalho.IdMatriculaDoPortal == "1004");
+            Assert.Equal((276, false), (duarte.CodigoCurso, duarte.CursoProfissional));
+            Assert.Equal(new[] { "310165 14 276", "310165 14 602" },
+                OfertaDaRedeStore.GetAllByYear(AnoLetivo).Select(x => x.CodigoEscola + " " + x.AnoCurricular + " " + x.Curso).OrderBy(x => x));
+            Assert.Contains("1007, Secundário (10º Ano), Escola 402515, Técnico/a de Turismo", UltimoLog());
+        }
+
+        [Fact]
+        public void UmaPreferenciaQueOFicheiroJaNaoTemFicaNoRegistoParaDecidir()
+        {
+            Importar("candidaturas.xlsx");
+
+            var gerador = new GeradorDeCandidaturasService(AnoLetivo, 1, "teste");
+            gerador.ProcessarCandidaturasXLSX("candidaturas-sem-p2.xlsx");
+            gerador.SaveLoadedData();
+
+            Assert.Equal(6, Linhas().Count);
+            var log = UltimoLog();
+            Assert.Contains("preferências já importadas não encontradas (decidir se devem excluir-se):\r\n1002, Pré-Escolar, Escola 402515\r\n", log);
+            Assert.Contains("4 preferências mantêm-se inalteradas", log);
         }
 
         [Fact]

@@ -55,6 +55,7 @@ namespace MiniCentralMatriculas.Tests
             Assert.Equal(new[] { "Bruno Costa", "Ana Silva", "Carla Dias", "Eva Lopes", "Duarte Reis" }, dados.DadosCandidaturas.Select(x => x.NomeAluno));
             Assert.Equal(new[] { "C", "C", "", "", "NA" }, dados.DadosCandidaturas.Select(x => x.Situacao));
             Assert.Equal(new[] { 1, 1, 2, 1, 1 }, dados.DadosCandidaturas.Select(x => x.Opcao));
+            Assert.Equal(new[] { "", "", "Colocado: EB do Monte (1ª Opção)", "", "" }, dados.DadosCandidaturas.Select(x => x.Info));
             Assert.Equal(new[] { "Frequentou a escola (renovação de matricula).", "Mais novo em dias.", "Mais novo em dias.", "", "" },
                 dados.DadosCandidaturas.Select(x => x.Criterio));
             Assert.Equal(new[] { 2, 0, 0, 0, 0 }, dados.DadosEscola.TotaisPref);

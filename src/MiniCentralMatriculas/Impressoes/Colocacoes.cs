@@ -128,7 +128,7 @@ namespace MiniCentralMatriculas.Impressoes
             {
                 string nid = c.Cabecalho.NumeroDeIdentificacao;
                 string rt = c.Cabecalho.NeeReduzTurma ? "Sim" : "";
-                string info = "";
+                string info = dictColocadosOutrasOps.ContainsKey(nid) ? dictColocadosOutrasOps[nid] : "";
                 string situacao = "";
                 string criterio = "";
 
