@@ -1,3 +1,4 @@
+using InovarMais.Core.Extensions.Collections;
 using MiniCentralMatriculas.BDObjects;
 using MiniCentralMatriculas.Services;
 using ServiceStack;
@@ -128,7 +129,7 @@ namespace MiniCentralMatriculas.Impressoes
             {
                 string nid = c.Cabecalho.NumeroDeIdentificacao;
                 string rt = c.Cabecalho.NeeReduzTurma ? "Sim" : "";
-                string info = dictColocadosOutrasOps.ContainsKey(nid) ? dictColocadosOutrasOps[nid] : "";
+                string info = dictColocadosOutrasOps.Try(nid, "");
                 string situacao = "";
                 string criterio = "";
 
