@@ -460,6 +460,7 @@ class ImportadorXLSX
                 //verificar se existe já esta a matricula de candidatura
                 if (candidaturaJaComHash != null)
                 {
+                    candidaturasSemDados.Add(IdPortal);
                     //chekar se a candidatura é igual
                     if (candidaturaJaComHash.Hash == HashDaLinhaOriginal
                         && candidaturaJaComHash.HashLinhas.Count == hashEscolas.Count
@@ -529,9 +530,10 @@ class ImportadorXLSX
                     Cabecalho.NumeroDeIdentificacao = "O " + ANDocId;
                 }
 
-                // Convert.ToDateTime uses the current culture and throws on an empty or unparsable
-                // birth date, aborting the whole import.
-                Cabecalho.DataNascimento = Convert.ToDateTime(ADataNascimento);
+                // Parsed in the current culture; an empty or unparsable birth date leaves the
+                // default date rather than aborting the whole import.
+                DateTime.TryParse(ADataNascimento, out DateTime dataNascimento);
+                Cabecalho.DataNascimento = dataNascimento;
                 Cabecalho.NEEDeclarado = (ANecessidadesEspecificas == "Sim"
                                           || APEI == "Sim");
 
@@ -695,8 +697,8 @@ class ImportadorXLSX
                 }
 
                 // Despite its name, candidaturasSemDados collects portal numbers that did produce
-                // lines; it is later used to work out which known candidaturas were absent from
-                // the file.
+                // lines, besides those already stored; it is later used to work out which known
+                // candidaturas were absent from the file.
                 if (Cabecalho.LinhasCandidatura.Any())
                 {
                     candidaturasSemDados.Add(IdPortal);
@@ -709,13 +711,13 @@ class ImportadorXLSX
                     {
                         //se Existe algo para atualizar, guardar os anteriores
                         todasParaAtualizar.Add(Cabecalho);
-                        // The unchanged lines of a changed candidatura are cloned out for the
-                        // summary of unchanged preferences.
+                        // Unchanged lines were dropped above, so the lines of a changed candidatura
+                        // that are not updates are new orders, cloned out for the added summary.
                         if (Cabecalho.LinhasCandidatura.Any(x => !x.ParaAtualizar))
                         {
                             var ca = Cabecalho.DeepClone();
                             ca.LinhasCandidatura.RemoveAll(x => x.ParaAtualizar);
-                            todas.Add(ca);
+                            novas.Add(ca);
                         }
                     }
 
@@ -801,8 +803,8 @@ class ImportadorXLSX
         if (candidaturasSemDados.Any())
         {
             // Portal numbers known before the import but not produced by this file are returned
-            // for the caller to decide on; when the file yields nothing the list stays empty, so
-            // an empty or filtered-out file never reports everything as removed.
+            // for the caller to decide on; when the file yields nothing and holds no stored one the
+            // list stays empty, so an empty or filtered-out file never reports everything as removed.
             var idsCandidaturasEliminadas =
                 idsMatriculaComHashes.Select(x => x.IdMatriculaDoPortal).ToList().Except(candidaturasSemDados).ToList();
             cand.lIdPortalCandidaturas = idsCandidaturasEliminadas;

@@ -25,15 +25,17 @@ namespace MiniCentralMatriculas.Tests
         }
 
         [Fact]
-        public void AsOfertasGuardamUmaCopiaEProcuramPeloAnoEPeloId()
+        public void UmaOfertaNovaRecebeOIdGeradoEProcuraSePeloAnoEPeloId()
         {
             var oferta = new OfertaDaRede { CodigoEscola = 645709, AnoLetivo = 2023, AnoCurricular = 1, VagasTotais = 2 };
             OfertaDaRedeStore.Save(oferta);
             OfertaDaRedeStore.Save(new OfertaDaRede { CodigoEscola = 602190, AnoLetivo = 2024, AnoCurricular = 1 });
 
-            Assert.Equal(0, oferta.Id);
             var guardada = Assert.Single(OfertaDaRedeStore.GetAllByYear(2023));
             Assert.Equal(645709, guardada.CodigoEscola);
+            Assert.Equal(guardada.Id, oferta.Id);
+            OfertaDaRedeStore.Save(oferta);
+            Assert.Single(OfertaDaRedeStore.GetAllByYear(2023));
 
             guardada.VagasTotais = 3;
             OfertaDaRedeStore.Save(guardada);

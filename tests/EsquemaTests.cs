@@ -16,6 +16,8 @@ namespace MiniCentralMatriculas.Tests
             CandidaturasStore.SaveCandidaturaELinha(new Candidatura { Cabecalho = cab, OrdemPreferencia = 2, CodigoEscola = 602190, AnoCurricular = 14, NomeCurso = "Técnico de Turismo" }, false);
             CandidaturasStore.SaveCandidaturaELinha(new Candidatura { Cabecalho = cab, OrdemPreferencia = 3, CodigoEscola = 602190, AnoCurricular = 14, CodigoCurso = 601, NomeCurso = "Outro" }, false);
             OfertaDaRedeStore.Save(new OfertaDaRede { CodigoEscola = 602190, AnoLetivo = 2023, AnoCurricular = 14, NomeCurso = "Técnico de Turismo" });
+            OfertaDaRedeStore.Save(new OfertaDaRede { CodigoEscola = 602190, AnoLetivo = 2024, AnoCurricular = 14, NomeCurso = "Técnico de Desporto" });
+            CursosManager.AddCurso("TÉCNICO DE INFORMÁTICA");
             using (var db = DbFactory.Get.OpenDbConnection())
                 db.ExecuteSql("alter table MINICM_Candidatura drop column MudouDeCurso", 30);
 
@@ -23,7 +25,8 @@ namespace MiniCentralMatriculas.Tests
 
             Assert.Equal(new[] { 1000000, 1000001, 601 }, CandidaturasStore.GetCandidaturas(cab.Id).OrderBy(x => x.OrdemPreferencia).Select(x => x.CodigoCurso));
             Assert.Equal(1000001, OfertaDaRedeStore.GetAllByYear(2023).Single().Curso);
-            Assert.Equal(new[] { "Técnico de Informática", "Técnico de Turismo" }, CursosManager.LoadAll().Select(x => x.Nome));
+            Assert.Equal(0, OfertaDaRedeStore.GetAllByYear(2024).Single().Curso);
+            Assert.Equal(new[] { "TÉCNICO DE INFORMÁTICA", "Técnico de Turismo" }, CursosManager.LoadAll().Select(x => x.Nome));
             using (var db = DbFactory.Get.OpenDbConnection())
                 Assert.True(db.ColumnExists<Candidatura>("MudouDeCurso"));
         }

@@ -134,6 +134,28 @@ namespace MiniCentralMatriculas.Tests
         }
 
         [Fact]
+        public void SoVoltamComoRemovidasAsCandidaturasQueOFicheiroJaNaoTem()
+        {
+            Importar("candidaturas.xlsx");
+
+            var ficheiro = i9.ExcelManager.Extensions.ExportFirstSheetToDataTable("candidaturas-alteradas.xlsx", true);
+            var res = new ImportadorXLSX().LoadCandidaturas(ficheiro, CandidaturasStore.GetHashes(AnoLetivo, 1), AnoLetivo, 1);
+
+            Assert.Equal(new[] { "1003" }, res.lIdPortalCandidaturas);
+        }
+
+        [Fact]
+        public void UmaDataDeNascimentoVaziaNaoParaAImportacao()
+        {
+            var ficheiro = i9.ExcelManager.Extensions.ExportFirstSheetToDataTable("candidaturas.xlsx", true);
+            ficheiro.Select("[PM Nº Processo] = '1006'")[0]["A Data Nascimento Aluno"] = System.DBNull.Value;
+
+            var res = new ImportadorXLSX().LoadCandidaturas(ficheiro, new List<CandidaturasStore.CandidaturaComHash>(), AnoLetivo, 1);
+
+            Assert.Equal(default(System.DateTime), res.Candidaturas.Single(x => x.IdMatriculaDoPortal == "1006").DataNascimento);
+        }
+
+        [Fact]
         public void UmaLinhaEliminadaApagaASuaCandidatura()
         {
             Importar("candidaturas.xlsx");

@@ -59,7 +59,7 @@ namespace MiniCentralMatriculas.Tests
             Assert.Equal(new[] { "Frequentou a escola (renovação de matricula).", "Mais novo em dias.", "Mais novo em dias.", "", "" },
                 dados.DadosCandidaturas.Select(x => x.Criterio));
             Assert.Equal(new[] { 2, 0, 0, 0, 0 }, dados.DadosEscola.TotaisPref);
-            Assert.Equal("2", dados.DadosEscola.TotalColocados);
+            Assert.Equal(("2", "2", "1", "1"), (dados.DadosEscola.TotalColocados, dados.DadosEscola.TotalNaoColocados, dados.DadosEscola.TotalInvalidos, dados.DadosEscola.TotalColocadosEmOutraOferta));
             Assert.Equal("2", dados.DadosEscola.Vagas);
             Assert.Equal("Jardim de Infância da Ponte_Educação Pré-Escolar: Pré-Escolar.pdf", dados.GetNomeFicheiro());
             Assert.Equal("Jardim de Infância da Ponte_Educação Pré-Escolar: Pré-Escolar.xls", dados.GetNomeFicheiroExcel());

@@ -106,7 +106,7 @@ namespace MiniCentralMatriculas
             if (db == null || string.IsNullOrWhiteSpace(sql))
                 return -1;
 
-            var command = db.CreateCommand();
+            using var command = db.CreateCommand();
             // The timeout is given in seconds; 0 means no time limit for SqlCommand.
             command.CommandTimeout = ConnectionTimeOut;
             command.CommandText = sql;

@@ -40,10 +40,11 @@ namespace MiniCentralMatriculas
                 //============================================
                 //alterar o tipo de coluna logtext para permitir mais texto
                 var TipoColunaLog = DbFactory.CnnString.Q("SELECT DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'MINICM_Log' AND COLUMN_NAME = 'logtext'", SQL.EmptyParam).FirstCell("");
-                // Compares in lower case so that both varchar and nvarchar are converted.
+                // Compares in lower case so that both varchar and nvarchar are converted; nvarchar
+                // goes to NTEXT so that its Unicode text is kept.
                 if (TipoColunaLog.ToLower().Contains("varchar"))
                 {
-                    db.ExecuteSql("ALTER TABLE minicm_log ALTER COLUMN logtext TEXT");
+                    db.ExecuteSql("ALTER TABLE minicm_log ALTER COLUMN logtext " + (TipoColunaLog.ToLower() == "nvarchar" ? "NTEXT" : "TEXT"));
                 }
 
                 //TABLE MINICM_Candidatura
@@ -86,17 +87,16 @@ namespace MiniCentralMatriculas
 
                     foreach (var candidatura in CandidaturasSemCurso)
                     {
-                        // The lookup assumes AddCurso has just created a course with this exact
-                        // name; with no match, FirstOrDefault returns null and .Id throws.
-                        candidatura.CodigoCurso = CursosConfigurados.FirstOrDefault(x => x.Nome == candidatura.NomeCurso).Id;
+                        // Names match ignoring case, as AddCurso registered or found them.
+                        candidatura.CodigoCurso = CursosConfigurados.FirstOrDefault(x => x.Nome.ToUpper() == candidatura.NomeCurso.ToUpper()).Id;
                         db.Save(candidatura);
                     }
 
-                    // This covers every offer with Curso 0, including ones whose course name
-                    // matched no candidatura above.
+                    // This covers every offer with Curso 0; one whose course name matched no
+                    // registered course keeps Curso 0.
                     foreach (var oferta in db.Select<OfertaDaRede>(x => x.Curso == 0))
                     {
-                        oferta.Curso = CursosConfigurados.FirstOrDefault(x => x.Nome == oferta.NomeCurso).Id;
+                        oferta.Curso = CursosConfigurados.FirstOrDefault(x => x.Nome == oferta.NomeCurso)?.Id ?? 0;
                         db.Save(oferta);
                     } 
 

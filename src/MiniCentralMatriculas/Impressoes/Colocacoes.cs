@@ -142,15 +142,18 @@ namespace MiniCentralMatriculas.Impressoes
                 }
                 else
                 {
+                    if (info != "") TotalColocadosOutraOpcao++;
                     // An excluded application with a rating of zero still takes the first branch
                     // and gets a blank status.
                     if (c.Rating > 0 || c.CandidaturaExcluida)
                     {
                         situacao = "";
+                        TotalNaoColocados++;
                     }
                     else if (c.Rating == 0)
                     {
                         situacao = "NA";
+                        TotalInvalidos++;
                     }
                 }
                 // Every candidate is passed to CriterioDesempateSeguinte with the full list, so
@@ -158,7 +161,6 @@ namespace MiniCentralMatriculas.Impressoes
                 data.SetLinhaColocacoes(c.OrdemPreferencia, info, c.Cabecalho.NomeAluno, nid, rt, criterio,
                     situacao, c.Cabecalho.DataNascimento, c.CriterioDesempateSeguinte(lCandidaturasDaOferta), c.CriterioDesempateSeguinte(lCandidaturasDaOferta), false);
             }
-            // Only TotalColocados is ever incremented; the other three totals are written as "0".
             data.SetTotais(TotalNaoColocados, TotalColocados, TotalInvalidos, TotalColocadosOutraOpcao);
 
             return data;

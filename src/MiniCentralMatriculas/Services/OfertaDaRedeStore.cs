@@ -33,13 +33,14 @@ namespace MiniCentralMatriculas.Services
 
         public static void Save(OfertaDaRede oferta)
         {
-            // A JSON round trip saves a detached copy, so any id OrmLite assigns on insert is set
-            // on the copy and not on the caller's object.
+            // A JSON round trip saves a detached copy; the id OrmLite assigns on insert is copied
+            // back to the caller's object.
             OfertaDaRede ofertaClone = oferta.ToJson().FromJson<OfertaDaRede>();
             using (var db = DbFactory.Get.OpenDbConnection())
             {
                 db.Save(ofertaClone);
             }
+            oferta.Id = ofertaClone.Id;
         }
 
         public static void Delete(OfertaDaRede oferta)
