@@ -1,77 +1,65 @@
 using System;
-
-using MiniCentralMatriculas.Impressoes;
-
-using Relatorios.Alunos.ListaDeEsperaCandidatosAOferta;
-using Relatorios.Alunos.ListaNominalCandidatosAdmitidosAOferta;
-
+using System.Collections.Generic;
 using InovarMais.Core.Shared;
+using MiniCentralMatriculas.Impressoes;
 
 namespace MiniCentralMatriculas.Services
 {
     /// <summary>
-    /// Sibling data returned by the records service. StatusMessage is never set by the demo
-    /// service.
+    /// Supplies school and student data, reports, permissions and logging from the host
+    /// application.
     /// </summary>
-    public class DadosIrmao
+    public interface IInovarAlunosService
     {
-        public int processo { get; set; }
-        public int fkAluno { get; set; }
-        public string nome { get; set; }
-        public string turma { get; set; }
-        public int ano { get; set; }
-        public string ee { get; set; }
-        public string pai { get; set; }
-        public string mae { get; set; }
-        public string StatusMessage { get; set; }
+        int GetAnoLetivo();
+        int GetAgrupamento();
+        int GetCodigoAgrupamento();
+        List<Escola> GetEscolas();
+        List<Escola> GetAllEscolas();
+        List<Escola> GetAllEscolasPrivadas();
+        /// <summary>
+        /// Takes a list of identification document numbers and returns one complement list for that
+        /// whole set.
+        /// </summary>
+        List<ComplementoCandidatura> GetComplementoCandidatura(List<string> docIdent);
+        DadosAluno GetStudentInfo(int processo);
+        DadosIrmao GetBrotherInfo(int fkAluno, int anoLetivo);
+        DadosIrmao GetBrotherInfoByProcesso(int processo, int anoLetivo, int codEscola);
+        List<DadosIrmao> SearchBrothers(int anoLetivo, int codEscola, string nomeAluno, string nomeEE);
+        
+        //Envia um stream em pdf do relatório para o utilizador
+        void SendRptColocacoesEscola(Colocacoes dt, DownloadContentType formato);
+        /// <summary>
+        /// The report methods send the file to the user in the given format rather than returning
+        /// it.
+        /// </summary>
+        void SendRptListaNominal(Relatorios.Alunos.ListaNominalCandidatosAdmitidosAOferta.Dados dados, DownloadContentType formato);
+        void SendRptListaEspera(Relatorios.Alunos.ListaDeEsperaCandidatosAOferta.Dados dados, DownloadContentType formato);
+        void SendExcel(byte[] file, string fileName);
+
+
+        //Bd helpers
+        int FindStudent(int nif, string cc, string nome, DateTime nascimento);
+        
+        //Inovar Access
+        bool CanEdit();
+        bool CanView();
+        /// <summary>
+        /// Viewing personal data (RGPD) is a permission separate from CanView.
+        /// </summary>
+        bool CanViewRGPD();
+
+        //LOG
+        void LogInfo(string msg);
+        void LogError(string msg);
+
+        /// <summary>
+        /// Records access to a student's personal data; listaDadosExtra names the extra details
+        /// shown.
+        /// </summary>
+        void LogRGPD(int idAluno, string nome, string nID, List<string> listaDadosExtra);
+
+        //RGPD
+        string GetUserName();
     }
-
-    /// <summary>
-    /// Student data from the records service. The demo fills only the identity fields, so fkAluno
-    /// and the ano-anterior, abono, Reduz and CEI fields stay at their defaults.
-    /// </summary>
-    public class DadosAluno
-    {
-        public int fkAluno { get; set; }
-        public int processo { get; set; }
-
-        public int nif { get; set; }
-        public string cc { get; set; }
-        public string nome { get; set; }
-        public string pai { get; set; }
-        public string mae { get; set; }
-        public DateTime dataNascimento { get; set; }
-        public string morada { get; set; }
-        public int IdAnoAnterior { get; set; }
-        public int EscalaoAbonoFamilia { get; set; }
-        public int CodigoEscolaAnoAnterior { get; set; }
-        public bool Reduz { get; set; }
-        public bool CEI { get; set; }
-    }
-
-    /// <summary>
-    /// Extra application data looked up by identity document (NID).
-    /// </summary>
-    public class ComplementoCandidatura
-    {
-        public string NID { get; set; }
-        public int IdAnoAnterior { get; set; }
-        public int Processo { get; set; }
-        public int PkAluno { get; set; }
-        public int EscalaoAbonoFamilia { get; set; }
-        public int CodigoEscolaAnoAnterior { get; set; }
-        public bool Reduz { get; set; }
-        public bool CEI { get; set; }
-    }
-
-    /// <summary>
-    /// School code and name as returned by GetEscolas. Names need not be unique, so code is the
-    /// field to identify a school by.
-    /// </summary>
-    public class Escola
-    {
-        public int CodEscola { get; set; }
-        public string NomeEscola { get; set; }
-    }
-
 }
