@@ -50,28 +50,28 @@ class ImportadorXLSX
         var candidaturasXLSX =
             new Dictionary<string, CandidaturasCab>();
 
-        var MapaPreEscolar =
+        var MapaAnosCurriculares =
             new Dictionary<string, int>();
-        MapaPreEscolar[""] = 1;
+        MapaAnosCurriculares[""] = 1;
 
-        MapaPreEscolar["Pré-Escolar"] = 1;
-        MapaPreEscolar["1º Ano"] = 5;
-        MapaPreEscolar["2º Ano"] = 6;
-        MapaPreEscolar["3º Ano"] = 7;
-        MapaPreEscolar["4º Ano"] = 8;
-        MapaPreEscolar["5º Ano"] = 9;
-        MapaPreEscolar["6º Ano"] = 10;
-        MapaPreEscolar["7º Ano"] = 11;
-        MapaPreEscolar["8º Ano"] = 12;
-        MapaPreEscolar["9º Ano"] = 13;
-        MapaPreEscolar["10º Ano"] = 14;
-        MapaPreEscolar["11º Ano"] = 15;
-        MapaPreEscolar["12º Ano"] = 16;
-        MapaPreEscolar["10"] = 14;
-        MapaPreEscolar["11"] = 15;
-        MapaPreEscolar["12"] = 16;
+        MapaAnosCurriculares["Pré-Escolar"] = 1;
+        MapaAnosCurriculares["1º Ano"] = 5;
+        MapaAnosCurriculares["2º Ano"] = 6;
+        MapaAnosCurriculares["3º Ano"] = 7;
+        MapaAnosCurriculares["4º Ano"] = 8;
+        MapaAnosCurriculares["5º Ano"] = 9;
+        MapaAnosCurriculares["6º Ano"] = 10;
+        MapaAnosCurriculares["7º Ano"] = 11;
+        MapaAnosCurriculares["8º Ano"] = 12;
+        MapaAnosCurriculares["9º Ano"] = 13;
+        MapaAnosCurriculares["10º Ano"] = 14;
+        MapaAnosCurriculares["11º Ano"] = 15;
+        MapaAnosCurriculares["12º Ano"] = 16;
+        MapaAnosCurriculares["10"] = 14;
+        MapaAnosCurriculares["11"] = 15;
+        MapaAnosCurriculares["12"] = 16;
 
-        var candidaturasSemDados = new List<string>();
+        var candidaturasNoFicheiro = new List<string>();
 
         //##################################################################
         var escolasDoAno = MiniCentral.cnnService.GetAllEscolas();
@@ -81,7 +81,7 @@ class ImportadorXLSX
         //atualizações
         var todasParaAtualizar = new List<CandidaturasCab>();
         var novas = new List<CandidaturasCab>();
-        var todas = new List<CandidaturasCab>();
+        var inalteradas = new List<CandidaturasCab>();
 
         foreach (DataRow linha in dataTable.Rows)
         {
@@ -406,14 +406,14 @@ class ImportadorXLSX
                         // a clone before hashing, so a code appearing or changing in the file does
                         // not mark the preference as changed; the clone keeps the real code on e
                         // for the school lookup.
-                        var lALetivo_de_1_5 = e.DeepClone();
-                        lALetivo_de_1_5.CodigoEscolaGEPE = 0;
+                        var escolaSemCodigoGEPE = e.DeepClone();
+                        escolaSemCodigoGEPE.CodigoEscolaGEPE = 0;
                         using (var md5 = System.Security.Cryptography.MD5.Create())
                         {
                             // Each preference hash chains the header hash with the preference's
                             // JSON, so any header change also changes every preference hash. Keys
                             // are Ordem 1..5, one per filled preference column group.
-                            hashEscolas[e.Ordem] = new Guid(md5.ComputeHash(System.Text.Encoding.Default.GetBytes(HashDaLinhaOriginal + lALetivo_de_1_5.ToJson()))).ToString();
+                            hashEscolas[e.Ordem] = new Guid(md5.ComputeHash(System.Text.Encoding.Default.GetBytes(HashDaLinhaOriginal + escolaSemCodigoGEPE.ToJson()))).ToString();
                         }
                     }
                     else
@@ -456,18 +456,18 @@ class ImportadorXLSX
                 }
 
                 //se a candidatura tiver tido alterações problemáticas, enviar feedback
-                bool robokiller = false;
+                bool candidaturaAlterada = false;
                 //verificar se existe já esta a matricula de candidatura
                 if (candidaturaJaComHash != null)
                 {
-                    candidaturasSemDados.Add(IdPortal);
+                    candidaturasNoFicheiro.Add(IdPortal);
                     //chekar se a candidatura é igual
                     if (candidaturaJaComHash.Hash == HashDaLinhaOriginal
                         && candidaturaJaComHash.HashLinhas.Count == hashEscolas.Count
                         && candidaturaJaComHash.HashLinhas.All(x => x.Value == hashEscolas.Try(x.Key, "")))
                     {
                         //se sim, guardar para depois ser usada no Feedback de candidaturas não alteradas
-                        todas.Add(CandidaturasStore.GetCandidatura(candidaturaJaComHash.IdCandidatura));
+                        inalteradas.Add(CandidaturasStore.GetCandidatura(candidaturaJaComHash.IdCandidatura));
                         continue;
                     }
 
@@ -484,7 +484,7 @@ class ImportadorXLSX
 
                     // Marks an existing candidatura with at least one change, so its header goes
                     // to the update list and its untouched lines to the unchanged summary.
-                    robokiller = true;
+                    candidaturaAlterada = true;
                 }
 
                 var Cabecalho = new CandidaturasCab();
@@ -550,9 +550,9 @@ class ImportadorXLSX
                 // distance threshold of 0.75 is applied to whatever LevenshteinDistance returns.
                 if (!ETipoRelacaoComAluno.IsIn(new[] { "Pai", "Mãe" }))
                 {
-                    string MoradaEncAlimNorm = Cabecalho.MoradaResidenciaEncEduc.Trim().Replace(" ", "");
+                    string MoradaEncEducNorm = Cabecalho.MoradaResidenciaEncEduc.Trim().Replace(" ", "");
                     string MoradaAlunoNorm = Cabecalho.MoradaAluno == null ? "" : Cabecalho.MoradaAluno.Trim().Replace(" ", "");
-                    bool EncarregadoDelegadoNaoResidente = InovarMais.Core.TextSimilarity.LevenshteinDistance(MoradaEncAlimNorm, MoradaAlunoNorm) < 0.75;
+                    bool EncarregadoDelegadoNaoResidente = InovarMais.Core.TextSimilarity.LevenshteinDistance(MoradaEncEducNorm, MoradaAlunoNorm) < 0.75;
                     Cabecalho.EncarregadoDelegadoNaoResidente = EncarregadoDelegadoNaoResidente;
                 }
 
@@ -649,7 +649,7 @@ class ImportadorXLSX
                     // Unknown year labels map to 0, and an empty label maps to 1 (pre-school).
                     // Vocational years 1..3 were rewritten to 10..12 above, and "10".."12" map to
                     // 14..16 here.
-                    PreferenciaDaGepe.AnoCurricular = MapaPreEscolar.Try(Esc.AnoTipoGrau, 0);
+                    PreferenciaDaGepe.AnoCurricular = MapaAnosCurriculares.Try(Esc.AnoTipoGrau, 0);
                     // Lines outside the imported curricular year are skipped before being added,
                     // so a row whose preferences are all for other years ends with no lines and is
                     // not recorded.
@@ -696,18 +696,18 @@ class ImportadorXLSX
                         Cabecalho.LinhasCandidatura.Add(PreferenciaDaGepe);
                 }
 
-                // Despite its name, candidaturasSemDados collects portal numbers that did produce
-                // lines, besides those already stored; it is later used to work out which known
-                // candidaturas were absent from the file.
+                // candidaturasNoFicheiro collects portal numbers that did produce lines, besides
+                // those already stored; it is later used to work out which known candidaturas were
+                // absent from the file.
                 if (Cabecalho.LinhasCandidatura.Any())
                 {
-                    candidaturasSemDados.Add(IdPortal);
+                    candidaturasNoFicheiro.Add(IdPortal);
 
                     if (Cabecalho.Id == 0)
                     {
                         novas.Add(Cabecalho);
                     }
-                    if (robokiller)
+                    if (candidaturaAlterada)
                     {
                         //se Existe algo para atualizar, guardar os anteriores
                         todasParaAtualizar.Add(Cabecalho);
@@ -715,9 +715,9 @@ class ImportadorXLSX
                         // that are not updates are new orders, cloned out for the added summary.
                         if (Cabecalho.LinhasCandidatura.Any(x => !x.ParaAtualizar))
                         {
-                            var ca = Cabecalho.DeepClone();
-                            ca.LinhasCandidatura.RemoveAll(x => x.ParaAtualizar);
-                            novas.Add(ca);
+                            var cabecalhoLinhasNovas = Cabecalho.DeepClone();
+                            cabecalhoLinhasNovas.LinhasCandidatura.RemoveAll(x => x.ParaAtualizar);
+                            novas.Add(cabecalhoLinhasNovas);
                         }
                     }
 
@@ -730,7 +730,7 @@ class ImportadorXLSX
 
         // Deep clones are passed because BuildLog removes lines from schools outside the group and
         // must not alter what is returned.
-        BuildLog(novas.DeepClone(), todasParaAtualizar.DeepClone(), idAnoCurricular, anoL, todas.DeepClone());
+        BuildLog(novas.DeepClone(), todasParaAtualizar.DeepClone(), idAnoCurricular, anoL, inalteradas.DeepClone());
 
         var escolas = candidaturasXLSX.Values.SelectMany(l => l.LinhasCandidatura)
                                         .Select(l => new { l.CodigoEscola, l.NomeEscola })
@@ -738,7 +738,7 @@ class ImportadorXLSX
 
         var ofertasDaRede = OfertaDaRedeStore.GetAllByYear(anoL);
 
-        var ts = Listas.AnosCurricularesV2();
+        var anosCurriculares = Listas.AnosCurricularesV2();
 
         var escolasDoAgrupamento = MiniCentral.cnnService.GetEscolas().Select(x => x.CodEscola);
 
@@ -772,12 +772,12 @@ class ImportadorXLSX
                                 && x.Curso == curso.CodigoCurso))
                     {
                         // Ano comes from the first matching entry of AnosCurricularesV2; an
-                        // AnoCurricular of 0 with no entry throws here when ts holds Tuple
-                        // objects. Adding the new offer to ofertasDaRede stops duplicates for
+                        // AnoCurricular of 0 with no entry throws here when anosCurriculares holds
+                        // Tuple objects. Adding the new offer to ofertasDaRede stops duplicates for
                         // later schools in this loop.
                         var of = new OfertaDaRede
                         {
-                            Ano = ts.FirstOrDefault(x => x.Item1 == curso.AnoCurricular).Item2,
+                            Ano = anosCurriculares.FirstOrDefault(x => x.Item1 == curso.AnoCurricular).Item2,
                             AnoCurricular = curso.AnoCurricular,
                             AnoLetivo = anoL,
                             CodigoEscola = escola.CodigoEscola,
@@ -800,13 +800,13 @@ class ImportadorXLSX
         var cand = new FeedbackImportacao();
         cand.Candidaturas = candidaturasXLSX.Values.ToList();
         cand.lIdPortalCandidaturas = new List<string>();
-        if (candidaturasSemDados.Any())
+        if (candidaturasNoFicheiro.Any())
         {
             // Portal numbers known before the import but not produced by this file are returned
             // for the caller to decide on; when the file yields nothing and holds no stored one the
             // list stays empty, so an empty or filtered-out file never reports everything as removed.
             var idsCandidaturasEliminadas =
-                idsMatriculaComHashes.Select(x => x.IdMatriculaDoPortal).ToList().Except(candidaturasSemDados).ToList();
+                idsMatriculaComHashes.Select(x => x.IdMatriculaDoPortal).ToList().Except(candidaturasNoFicheiro).ToList();
             cand.lIdPortalCandidaturas = idsCandidaturasEliminadas;
         }
 
@@ -891,14 +891,14 @@ class ImportadorXLSX
         var candidaturasFicheiro = paraAtualizar.Select(x => x.IdMatriculaDoPortal).ToList();
         candidaturasFicheiro.AddRange(novas.Select(x => x.IdMatriculaDoPortal).ToList());
 
-        var candidaturasJani = CandidaturasJaNoSistema.Select(x => x.Id).ToList();
+        var idsCandidaturasJaNoSistema = CandidaturasJaNoSistema.Select(x => x.Id).ToList();
 
         // A stored line is listed as missing when neither its portal number was new or changed in
         // this file nor its header id was among the unchanged ones.
         foreach (var candidatura in candidaturasSistema)
         {
             if (!candidaturasFicheiro.Contains(candidatura.Cabecalho.IdMatriculaDoPortal)
-                && !candidaturasJani.Contains(candidatura.IdCandidaturasCab))
+                && !idsCandidaturasJaNoSistema.Contains(candidatura.IdCandidaturasCab))
             {
                 eliminadas.Add(candidatura.Cabecalho.IdMatriculaDoPortal
                                + ", " + mapaAnos[candidatura.AnoCurricular]
@@ -931,7 +931,7 @@ class ImportadorXLSX
                 + string.Join(System.Environment.NewLine, eliminadas.Distinct().ToArray()) + "\r\n\r\n";
         }
 
-        if (candidaturasJani.Any())
+        if (idsCandidaturasJaNoSistema.Any())
         {
             log += CandidaturasJaNoSistema.Sum(x => x.LinhasCandidatura.Count()) + " preferências mantêm-se inalteradas";
         }
@@ -953,15 +953,15 @@ class ImportadorXLSX
         // FindAll never returns null, so an empty result simply falls through to the fallback.
         if (results != null)
         {
-            var pa = nomeCurso.ToLower().Split(Convert.ToChar(" "));
+            var palavrasNome = nomeCurso.ToLower().Split(Convert.ToChar(" "));
 
             foreach (var resultado in results)
             {
-                string[] na = resultado.Item2.Replace("Ensino Secundário, ", "").ToLower().Split(Convert.ToChar(" "));
+                string[] palavrasResultado = resultado.Item2.Replace("Ensino Secundário, ", "").ToLower().Split(Convert.ToChar(" "));
                 // A match also needs the same word count once "Ensino Secundário, " is stripped,
                 // so a contained but longer catalogue name is rejected. Example: "Técnico/a de
                 // Informática" splits into 3 words and must match a 3-word catalogue entry.
-                if (na.Length == pa.Length && string.Equals(string.Join("", na).Replace("/a", ""), string.Join("", pa).Replace("/a", "")))
+                if (palavrasResultado.Length == palavrasNome.Length && string.Equals(string.Join("", palavrasResultado).Replace("/a", ""), string.Join("", palavrasNome).Replace("/a", "")))
                 {
                     return new Tuple<int, string, bool>(resultado.Item1, resultado.Item2,
                     !(resultado.Item1).IsIn(new[] { 480, 521, 276, 277, 278, 279, 280, 281 })
