@@ -46,10 +46,10 @@ namespace MiniCentralMatriculas
             {
                 //From Here http://bytes.com/topic/sql-server/answers/640275-how-list-all-columns-specific-table
                 cmd.CommandText = "exec sp_columns @table_name";
-                var IDataParameter = cmd.CreateParameter();
-                IDataParameter.ParameterName = "@table_name";
-                IDataParameter.Value = tableName;
-                cmd.Parameters.Add(IDataParameter);
+                var tableParam = cmd.CreateParameter();
+                tableParam.ParameterName = "@table_name";
+                tableParam.Value = tableName;
+                cmd.Parameters.Add(tableParam);
                 var dr = cmd.ExecuteReader();
                 while (dr.Read())
                 {

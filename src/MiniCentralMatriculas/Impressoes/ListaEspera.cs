@@ -25,8 +25,8 @@ namespace MiniCentralMatriculas.Impressoes
             // neither as placed nor on the waiting list.
             lCandidaturasDaOferta.RemoveAll(x => x.Rating == 0);
 
-            List<Candidatura> lCandidaturasColocada_Candidaturas = Helper.GetCandidaturasColocadas(lCandidaturasDaOferta, oferta.VagasTotais);
-            List<int> lIdColocados = lCandidaturasColocada_Candidaturas.Select(x => x.Id).ToList();
+            List<Candidatura> lCandidaturasColocadas = Helper.GetCandidaturasColocadas(lCandidaturasDaOferta, oferta.VagasTotais);
+            List<int> lIdColocados = lCandidaturasColocadas.Select(x => x.Id).ToList();
 
             // Works on a clone so that removing the placed applications leaves the list used for
             // placement untouched.

@@ -28,7 +28,7 @@ namespace MiniCentralMatriculas.Impressoes
             OfertaDaRede oferta = OfertaDaRedeStore.GetById(idOferta);
             List<Candidatura> lCandidaturasDaOferta = CandidaturasStore.GetCandidaturasPelaOferta(oferta.Id, false);
 
-            List<Candidatura> lCandidaturasColocada = Helper.GetCandidaturasColocadas(lCandidaturasDaOferta, oferta.VagasTotais);
+            List<Candidatura> lCandidaturasColocadas = Helper.GetCandidaturasColocadas(lCandidaturasDaOferta, oferta.VagasTotais);
             string nomeEscola = oferta.NomeEscola + " - " + oferta.Ano;
             if (oferta.AnoCurricular >= 14)
                 nomeEscola = nomeEscola + " - " + oferta.NomeCurso;
@@ -36,7 +36,7 @@ namespace MiniCentralMatriculas.Impressoes
 
             return new Relatorios.Alunos.ListaNominalCandidatosAdmitidosAOferta.Dados()
             {
-                Candidatos = lCandidaturasColocada.Select(x => x.Cabecalho.NomeAluno).OrderBy(x => x).ToList(),
+                Candidatos = lCandidaturasColocadas.Select(x => x.Cabecalho.NomeAluno).OrderBy(x => x).ToList(),
                 EscolaAnoCurricularCurso = nomeEscola,
                 IDRelatorio = ""
             };
