@@ -44,8 +44,7 @@ class ImportadorXLSX
         List<CandidaturasStore.CandidaturaComHash> idsMatriculaComHashes,
         int anoL, int idAnoCurricular)
     {
-        var dataTable = excelDT;
-        dataTable = CleanUp(dataTable);
+        var dataTable = CleanUp(excelDT);
 
         var candidaturasXLSX =
             new Dictionary<string, CandidaturasCab>();
@@ -552,8 +551,7 @@ class ImportadorXLSX
                 {
                     string MoradaEncEducNorm = Cabecalho.MoradaResidenciaEncEduc.Trim().Replace(" ", "");
                     string MoradaAlunoNorm = Cabecalho.MoradaAluno == null ? "" : Cabecalho.MoradaAluno.Trim().Replace(" ", "");
-                    bool EncarregadoDelegadoNaoResidente = InovarMais.Core.TextSimilarity.LevenshteinDistance(MoradaEncEducNorm, MoradaAlunoNorm) < 0.75;
-                    Cabecalho.EncarregadoDelegadoNaoResidente = EncarregadoDelegadoNaoResidente;
+                    Cabecalho.EncarregadoDelegadoNaoResidente = InovarMais.Core.TextSimilarity.LevenshteinDistance(MoradaEncEducNorm, MoradaAlunoNorm) < 0.75;
                 }
 
                 // Checks run in order and the last match wins: "3" then "C" both give 3, and a
@@ -680,7 +678,7 @@ class ImportadorXLSX
                         PreferenciaDaGepe.NomeCurso = curso.Item2;
 
                         PreferenciaDaGepe.CodigoCurso = curso.Item1;
-                        PreferenciaDaGepe.CursoProfissional = (curso.Item3);
+                        PreferenciaDaGepe.CursoProfissional = curso.Item3;
                     }
 
 
@@ -953,18 +951,18 @@ class ImportadorXLSX
         // FindAll never returns null, so an empty result simply falls through to the fallback.
         if (results != null)
         {
-            var palavrasNome = nomeCurso.ToLower().Split(Convert.ToChar(" "));
+            var palavrasNome = nomeCurso.ToLower().Split(' ');
 
             foreach (var resultado in results)
             {
-                string[] palavrasResultado = resultado.Item2.Replace("Ensino Secundário, ", "").ToLower().Split(Convert.ToChar(" "));
+                string[] palavrasResultado = resultado.Item2.Replace("Ensino Secundário, ", "").ToLower().Split(' ');
                 // A match also needs the same word count once "Ensino Secundário, " is stripped,
                 // so a contained but longer catalogue name is rejected. Example: "Técnico/a de
                 // Informática" splits into 3 words and must match a 3-word catalogue entry.
                 if (palavrasResultado.Length == palavrasNome.Length && string.Equals(string.Join("", palavrasResultado).Replace("/a", ""), string.Join("", palavrasNome).Replace("/a", "")))
                 {
                     return new Tuple<int, string, bool>(resultado.Item1, resultado.Item2,
-                    !(resultado.Item1).IsIn(new[] { 480, 521, 276, 277, 278, 279, 280, 281 })
+                    !resultado.Item1.IsIn(new[] { 480, 521, 276, 277, 278, 279, 280, 281 })
                     );
                 }
             }

@@ -50,7 +50,7 @@ namespace MiniCentralMatriculas.Impressoes
                 {
                     // TotaisPref is zero-based, so the count for preference i goes to slot i - 1;
                     // for example, three placed first choices set TotaisPref[0] = 3.
-                    DadosEscola.TotaisPref[i - 1] = (Colocados.Count(x => x.OrdemPreferencia == i));
+                    DadosEscola.TotaisPref[i - 1] = Colocados.Count(x => x.OrdemPreferencia == i);
                 }
                 else
                 {

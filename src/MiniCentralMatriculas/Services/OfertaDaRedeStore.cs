@@ -26,8 +26,7 @@ namespace MiniCentralMatriculas.Services
         {
             using (var db = DbFactory.Get.OpenDbConnection())
             {
-                var retList = db.Select<OfertaDaRede>(q => q.AnoLetivo == anoLetivo);
-                return retList;
+                return db.Select<OfertaDaRede>(q => q.AnoLetivo == anoLetivo);
             }
         }
 
