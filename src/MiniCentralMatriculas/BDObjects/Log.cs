@@ -5,7 +5,7 @@ using System;
 namespace MiniCentralMatriculas.BDObjects
 {
     /// <summary>
-    /// Audit log table; InitDB widens LogText to TEXT where it was created as varchar.
+    /// Audit log table; InitDB widens a varchar LogText to TEXT, and an nvarchar one to NTEXT.
     /// </summary>
     [Schema("dbo")]
     [Alias("MINICM_Log")]
